@@ -171,10 +171,9 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.PnPDevice
             var _entries = _filehelper.GetEntries(forCollection);
             foreach (var ent in _entries ?? Enumerable.Empty<string>())
             {
-                var _class = JsonConvert.DeserializeObject<PnPDeviceDataClass>(ent);
-
                 try
                 {
+                    var _class = JsonConvert.DeserializeObject<PnPDeviceDataClass>(ent);
                     _dataclasslist.Add(_class);
                 }
                 catch (Exception ex)

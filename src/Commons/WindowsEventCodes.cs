@@ -1,0 +1,7 @@
+namespace IXVEVO.TouchpointAnalyticsClient.Commons
+{
+    public enum WindowsEventCodes
+    {
+        TP_ERRORCODE_EXTRACT_PNPDEVICE
+    }
+}

@@ -1,0 +1,63 @@
+using IXVEVO.TouchpointAnalyticsClient.Commons.Helper;
+using IXVEVO.TouchpointAnalyticsClient.Commons.Objects;
+using IXVEVO.TouchpointAnalyticsClient.Providers.PnPDevice;
+using log4net;
+using log4net.Appender;
+using log4net.Config;
+using log4net.Layout;
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+
+namespace IXVEVO.TouchpointAnalyticsClient.Service
+{
+    public static class Program
+    {
+        private static readonly ILog LOG = LogManager.GetLogger(typeof(Program));
+
+        /// <summary>
+        /// Collects the devices at once and every interval until Ctrl+C.
+        /// </summary>
+        public static int Main(string[] args)
+        {
+            if (args.Length != 2)
+            {
+                Console.Error.WriteLine("usage: TouchpointAnalyticsClient <data folder> <interval in seconds>");
+                return 2;
+            }
+
+            // The log goes to the console's error stream, the collected records to its output.
+            BasicConfigurator.Configure(LogManager.GetRepository(Assembly.GetEntryAssembly()),
+                new ConsoleAppender { Layout = new PatternLayout("%date %-5level %logger - %message%newline"), Target = ConsoleAppender.ConsoleError });
+
+            PnPMonitorHelper.DataFolder = Directory.CreateDirectory(args[0]).FullName;
+            var interval = TimeSpan.FromSeconds(int.Parse(args[1]));
+
+            var provider = new PnPDeviceProvider();
+            var providerStateFile = new ProviderStateFile(Path.Combine(PnPMonitorHelper.DataFolder, provider.Name + ".state"));
+            var collector = new ConsoleDataClassCollector();
+
+            using var stop = new ManualResetEventSlim();
+            Console.CancelKeyPress += (sender, e) =>
+            {
+                e.Cancel = true;
+                stop.Set();
+            };
+
+            do
+            {
+                try
+                {
+                    provider.CollectNewDataClasses(providerStateFile, collector);
+                }
+                catch (Exception ex)
+                {
+                    LOG.Error($"{provider.DefaultErrorCode} : {ex.Message}", ex);
+                }
+            } while (!stop.Wait(interval));
+
+            return 0;
+        }
+    }
+}
