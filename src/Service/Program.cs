@@ -1,6 +1,7 @@
 using IXVEVO.TouchpointAnalyticsClient.Commons.Helper;
 using IXVEVO.TouchpointAnalyticsClient.Commons.Objects;
 using IXVEVO.TouchpointAnalyticsClient.Providers.PnPDevice;
+using IXVEVO.TouchpointAnalyticsClient.Service.EventMonitor;
 using log4net;
 using log4net.Appender;
 using log4net.Config;
@@ -17,7 +18,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service
         private static readonly ILog LOG = LogManager.GetLogger(typeof(Program));
 
         /// <summary>
-        /// Collects the devices at once and every interval until Ctrl+C.
+        /// Monitors the devices and collects them at once and every interval until Ctrl+C.
         /// </summary>
         public static int Main(string[] args)
         {
@@ -38,6 +39,19 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service
             var providerStateFile = new ProviderStateFile(Path.Combine(PnPMonitorHelper.DataFolder, provider.Name + ".state"));
             var collector = new ConsoleDataClassCollector();
 
+            // The monitor compares the previous run's baseline with the devices before the first
+            // collection replaces it.
+            var publisher = new PnPEntityPublisher(provider, interval);
+            try
+            {
+                new PnPDeviceMonitor().Subscribe(publisher);
+                publisher.Start();
+            }
+            catch (Exception ex)
+            {
+                LOG.Error("The device monitor does not run : " + ex.Message);
+            }
+
             using var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (sender, e) =>
             {
@@ -56,6 +70,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service
                     LOG.Error($"{provider.DefaultErrorCode} : {ex.Message}", ex);
                 }
             } while (!stop.Wait(interval));
+
+            publisher.Stop();
 
             return 0;
         }

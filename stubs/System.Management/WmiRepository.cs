@@ -20,12 +20,16 @@ namespace System.Management
             return JArray.Parse(File.ReadAllText(path)).Select(i => i.ToString(Newtonsoft.Json.Formatting.None)).ToList();
         }
 
-        /// <summary>Strings and numbers keep their value, an array becomes a string[].</summary>
+        /// <summary>
+        /// Strings and numbers keep their value, an array becomes a string[]. Property names are
+        /// case-insensitive, as in WMI.
+        /// </summary>
         public static ManagementObject ToObject(string instance)
         {
             return new ManagementObject(JObject.Parse(instance).Properties().ToDictionary(
                 p => p.Name,
-                p => p.Value is JArray a ? a.Select(v => (string)v).ToArray() : ((JValue)p.Value).Value));
+                p => p.Value is JArray a ? a.Select(v => (string)v).ToArray() : ((JValue)p.Value).Value,
+                StringComparer.OrdinalIgnoreCase));
         }
     }
 }

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 // The provider and the monitor keep static state, and the WMI repository is an environment variable.
@@ -51,6 +52,16 @@ namespace IXVEVO.TouchpointAnalyticsClient.Tests
                 Assert.StartsWith("7.3 ", line);
                 return JsonConvert.DeserializeObject<PnPDeviceDataClass>(line.Substring(4));
             }).ToList();
+        }
+
+        public string ReadDataFile(string name) => File.Exists(DataFile(name)) ? File.ReadAllText(DataFile(name)) : string.Empty;
+
+        /// <summary>Waits for what the watcher or the timer does, a few seconds at most.</summary>
+        public static void WaitFor(Func<bool> condition)
+        {
+            for (var i = 0; i < 50 && !condition(); i++)
+                Thread.Sleep(100);
+            Assert.True(condition());
         }
 
         public void Dispose()

@@ -20,7 +20,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.PnPDevice
 
         private static readonly List<string> VALID_STATUS = new List<string> { "ok", "degraded", "stressed", "unknown", "error", "pred error", "starting", "stopping", "service", "nonrecover", "no contact", "lost comm" };
 
-        private const string _parentPropertyKey = "DEVPKEY_Device_Parent";
+        internal const string _parentPropertyKey = "DEVPKEY_Device_Parent";
 
         private static PnPMonitorHelper _filehelper = new PnPMonitorHelper(Name);
 

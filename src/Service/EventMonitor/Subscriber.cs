@@ -10,7 +10,32 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.EventMonitor
     {
         private static readonly ILog LOG = LogManager.GetLogger(typeof(Subscriber<T>));
 
+        private IDisposable _unsubscriber;
+
         public abstract string Name { get; }
+
+        /// <summary>
+        /// When AfterSubscribe throws, the subscription is taken back and the exception rethrown.
+        /// </summary>
+        public void Subscribe(IObservable<T> provider)
+        {
+            _unsubscriber = provider.Subscribe(this);
+            try
+            {
+                AfterSubscribe();
+            }
+            catch
+            {
+                Unsubscribe();
+                throw;
+            }
+        }
+
+        public void Unsubscribe()
+        {
+            _unsubscriber?.Dispose();
+            _unsubscriber = null;
+        }
 
         public virtual void AfterSubscribe()
         {
@@ -25,6 +50,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.EventMonitor
 
         public virtual void OnCompleted()
         {
+            Unsubscribe();
         }
 
         public virtual void OnError(Exception error)
