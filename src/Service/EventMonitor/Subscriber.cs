@@ -31,7 +31,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Service.EventMonitor
             }
         }
 
-        public void Unsubscribe()
+        private void Unsubscribe()
         {
             _unsubscriber?.Dispose();
             _unsubscriber = null;
