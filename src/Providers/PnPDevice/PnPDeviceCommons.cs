@@ -188,7 +188,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.PnPDevice
         /// <summary>
         /// Devices that are in the saved baseline but absent from the current enumeration are
         /// written as "missing" entries stamped with the current time. This must run before the
-        /// baseline is overwritten, because the comparison reads the old file.
+        /// baseline is overwritten, because the comparison reads the old file. An empty
+        /// enumeration, like a failed WMI query, reports no device missing.
         /// </summary>
         public static void SaveBaseLine()
         {
@@ -201,7 +202,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.PnPDevice
 
             foreach (var old in _bl ?? Enumerable.Empty<PnPDeviceDataClass>())
             {
-                if (_nowList?.Find(n => n.ID == old.ID) == null)
+                if (_nowList?.Count > 0 && _nowList.Find(n => n.ID == old.ID) == null)
                 {
                     //device miss-match
                     old.DateTime = DateTime.Now;
