@@ -60,7 +60,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.PnPDevice
                         cdevice.DeviceService = dclass.GetPropertyValue("Service")?.ToString();
                         cdevice.DeviceConfigurationError = GetConfigurationError(dclass);
                         cdevice.DeviceStatus = GetStatus(dclass.GetPropertyValue("Status")?.ToString());
-                        cdevice.DateTime = ((MonitorModel)msg).EventTime;
+                        cdevice.DateTime = msg.EventTime;
                         cdevice.ClassGuid = dclass.GetPropertyValue("ClassGuid")?.ToString();
                         // For events other than "detected", the parent comes from the stored copy
                         // of the device. GetMissingParent also removes that copy, so the next
