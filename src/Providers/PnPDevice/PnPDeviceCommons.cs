@@ -42,8 +42,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.PnPDevice
         {
             get
             {
-                string _thash = _filehelper?.GetFileHash() ?? string.Empty;
-                return ((_hash ?? string.Empty) != _thash);
+                return (_hash ?? string.Empty) != (_filehelper?.GetFileHash() ?? string.Empty);
             }
         }
 
@@ -55,11 +54,9 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.PnPDevice
             object[] parameters = { new[] { property }, null };
             try
             {
-                var _result = wmiResult.InvokeMethod(_wmiMethodName, parameters);
-
                 // A return value of 0 means success. On any other value or error, an empty string
                 // is returned.
-                if ((uint)_result == 0)
+                if ((uint)wmiResult.InvokeMethod(_wmiMethodName, parameters) == 0)
                     PropertyValue = ((ManagementBaseObject[])parameters[1])[0].GetPropertyValue("Data")?.ToString();
             }
             catch (Exception ex)
@@ -75,7 +72,6 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.PnPDevice
         /// </summary>
         public static List<PnPDeviceDataClass> GetNowDataClass()
         {
-            PnPDeviceDataClass _curdevice;
             var _dclasslist = new List<PnPDeviceDataClass>();
             ProviderDataQuery _pnpData;
 
@@ -85,8 +81,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.PnPDevice
             }
             catch (Exception ex)
             {
-                var m = "Error while fetching values from WMI: " + ex.Message;
-                LOG.Warn(m, ex);
+                LOG.Warn("Error while fetching values from WMI: " + ex.Message, ex);
                 return _dclasslist;
             }
 
@@ -106,7 +101,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.PnPDevice
                         // null status is never in the list and becomes null.
                         var status = _pnpData.ReadString("Status")?.ToLower();
 
-                        _curdevice = new PnPDeviceDataClass
+                        _dclasslist.Add(new PnPDeviceDataClass
                         {
                             Detected = "detected",
                             DeviceName = name,
@@ -120,8 +115,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.PnPDevice
                             ClassGuid = _pnpData.ReadString("ClassGuid"),
                             ParentPnPID = GetPropertyFromQuery(_pnpData, _parentPropertyKey),
                             DateTime = DateTime.Now
-                        };
-                        _dclasslist.Add(_curdevice);
+                        });
                     }
                     catch (Exception ex)
                     {
@@ -168,13 +162,11 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.PnPDevice
             // saving.
             var _filehelper = new PnPMonitorHelper(Name, "yyyyMMdd");
 
-            var _entries = _filehelper.GetEntries(forCollection);
-            foreach (var ent in _entries ?? Enumerable.Empty<string>())
+            foreach (var ent in _filehelper.GetEntries(forCollection) ?? Enumerable.Empty<string>())
             {
                 try
                 {
-                    var _class = JsonConvert.DeserializeObject<PnPDeviceDataClass>(ent);
-                    _dataclasslist.Add(_class);
+                    _dataclasslist.Add(JsonConvert.DeserializeObject<PnPDeviceDataClass>(ent));
                 }
                 catch (Exception ex)
                 {
